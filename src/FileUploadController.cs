@@ -1,0 +1,145 @@
+using API_SOLMEVIA.Data;
+using API_SOLMEVIA.EntityModels;
+using API_SOLMEVIA.Manager;
+using API_SOLMEVIA.Models;
+using API_SOLMEVIA.Utils;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.StaticFiles;
+
+namespace API_SOLMEVIA.Controllers
+{
+    [Authorize("ApiKey")]
+    [Route("[controller]/[action]")]
+    [ApiController]
+    public class FileUploadController : ControllerBase
+
+    {
+        private readonly SOLMEVIA_DEVContext _context;
+        private readonly BloodCalculator _bloodCalculator;
+        Manager.DBMethods dbmet = new Manager.DBMethods();
+        Manager.DbManager db = new Manager.DbManager();
+
+        public FileUploadController(SOLMEVIA_DEVContext context)
+
+        {
+            _context = context;
+            _bloodCalculator = new BloodCalculator(context);
+        }
+
+        [HttpPost]
+        public string UploadImage([FromForm] IFormFile file, [FromForm] string module, [FromForm] string id) {
+            try
+            {   
+                if (file == null || file.Length == 0) {
+                    return "No file uploaded.";
+                }
+                if (!file.ContentType.StartsWith("image/")) {
+                    return "Only image files are allowed.";
+                }
+                if (!new FileExtensionContentTypeProvider().TryGetContentType(Path.GetFileName(file.FileName), out string extContentType)
+                    || !extContentType.StartsWith("image/", StringComparison.OrdinalIgnoreCase)) {
+                    return "Only image files are allowed.";
+                }
+                if (file.Length > 10 * 1024 * 1024) {
+                    return "File size exceeds 10MB limit.";
+                }
+
+                int isFound = 0;
+                string uniqKey = id.ToString();
+                string module_path = "";
+                switch (module)
+                {
+                    case "animal":
+                        ABuffAnimal dets = _context.ABuffAnimals.Where(a => a.AnimalIdNumber == id).FirstOrDefault();
+                        if (dets != null)
+                        {
+                            isFound = 1;
+                            uniqKey = dets.AnimalIdNumber;
+                            module_path = "animal_profile";
+                        }
+                        break;
+                    case "herd":
+                        HBuffHerd dea = _context.HBuffHerds.Where(a => a.HerdCode == id).FirstOrDefault();
+                        if (dea != null)
+                        {
+                            isFound = 1;
+                            uniqKey = dea.HerdCode;
+                            module_path = "herd_profile";
+                        }
+                        break;
+                    case "farmer":
+                        TblFarmers dea1 = _context.Tbl_Farmers.Where(a => a.User_Id.ToString() == id).FirstOrDefault();
+                        if (dea1 != null)
+                        {
+                            isFound = 1;
+                            uniqKey = dea1.Id.ToString();
+                            module_path = "farmer_profile";
+                        }
+                        break;
+                    default:
+                        return "Invalid Module";
+                }
+
+                if (isFound > 0)
+                {
+                    var path = db.UploadPathURL;
+                    var fileName = file.FileName;
+                    string ext = Path.GetExtension(fileName);
+                    string dbPath = Cryptography.Encrypt(uniqKey) + ext;
+
+                    DateTime now = DateTime.Now;
+                    string folder = Path.Combine(path, module_path, module_path, now.Year.ToString(), now.Month.ToString("D2"), now.Day.ToString("D2"));
+                    string filePath = Path.Combine(path, dbPath);
+
+                    // Save file
+                    using (var stream = new FileStream(Path.Combine(path, dbPath), FileMode.Create))
+                    {
+                        file.CopyTo(stream);
+                    }
+
+                    string path_path = "";
+                    if (file != null)
+                    {
+                        path_path = module_path + "/" + now.Year.ToString() + "/" + now.Month.ToString("D2") + "/" + now.Day.ToString("D2") + "/" + dbPath;
+                    }
+
+                    switch (module)
+                    {
+                        case "animal":
+                            ABuffAnimal detss = _context.ABuffAnimals.Where(a => a.AnimalIdNumber == id).FirstOrDefault();
+                            detss.Photo = path_path;
+                            _context.SaveChanges();
+                            break;
+                        case "herd":
+                            HBuffHerd deas = _context.HBuffHerds.Where(a => a.HerdCode == id).FirstOrDefault();
+                            deas.Photo = path_path;
+                            _context.SaveChanges();
+                            break;
+                        case "farmer":
+                            TblFarmers deas1 = _context.Tbl_Farmers.Where(a => a.User_Id.ToString() == id).FirstOrDefault();
+                            TblUsersModel usrs = _context.TblUsersModels.Where(a => a.Id.ToString() == id).FirstOrDefault();
+                            usrs.FilePath = path_path;
+                            _context.SaveChanges();
+                            break;
+                        default:
+                            return "Invalid Module";
+                    }
+                    return "File Uploaded Successfully";
+                }
+                else
+                {
+                    return "Uploading Failed!";
+                }
+
+
+                
+            }
+
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
+        }
+    }
+}
