@@ -1,11 +1,7 @@
 using API_SOLMEVIA.ApplicationModels;
-using API_SOLMEVIA.ApplicationModels.CalfProfile;
 using API_SOLMEVIA.ApplicationModels.Common;
 using API_SOLMEVIA.Data;
-using API_SOLMEVIA.Dtos;
-using API_SOLMEVIA.Hubs;
 using API_SOLMEVIA.Manager;
-using API_SOLMEVIA.Methods;
 using API_SOLMEVIA.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;

@@ -6,7 +6,6 @@ using API_SOLMEVIA.EntityModels;
 using Microsoft.IdentityModel.Tokens;
 using API_SOLMEVIA.Models;
 using API_SOLMEVIA.Manager;
-using DataAccess;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq.Dynamic.Core;
@@ -219,7 +218,7 @@ namespace API_SOLMEVIA.Controllers
             _model.CurrentPage = searchFilter.page == 0 ? "1" : searchFilter.page.ToString();
             var prev = currentPageParam - 1;
             var totalPages = Math.Ceiling(Convert.ToDouble(totalRecords) / Convert.ToDouble(ps));
-            var nextPageParam = searchFilter.page >= totalPages ? 0 : currentPageParam + 1;
+            var nextPageParam = currentPageParam >= totalPages ? 0 : currentPageParam + 1;
 
             _model.NextPage = (items.Count % ps >= 0) ? (nextPageParam).ToString() : "0";
             _model.PrevPage = (currentPageParam == 1) ? "0" : prev.ToString();

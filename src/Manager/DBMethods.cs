@@ -1,0 +1,5 @@
+namespace API_SOLMEVIA.Manager;
+
+public class DBMethods
+{
+}
