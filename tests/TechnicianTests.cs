@@ -58,15 +58,15 @@ public class TechnicianTests(ApiFactory api) : ApiTest(api)
     [Fact]
     public async Task FiltersAndSorting()
     {
-        var ana = Technician("Ana", center: 2, daysAgo: 1);
+        var ana = Technician("Ana", center: 2, daysAgo: 2);
         Technician("Carlo", daysAgo: 3);
-        Technician("Ben", daysAgo: 2, deleted: true);
+        Technician("Ben", daysAgo: 1, deleted: true);
         Assert.Equal(new[] { "Ana" }, await Names(new { searchParam = "An", sortBy = NoSort }));
         Assert.Equal(new[] { "Ana" }, await Names(new { centerId = 2, sortBy = NoSort }));
         Assert.Equal(new[] { "Ana" }, await Names(new { ana.Id, sortBy = NoSort }));
         Assert.Equal(new[] { "Ben" }, await Names(new { isArchive = true, sortBy = NoSort }));
         Assert.Equal(new[] { "Ana", "Carlo" }, await Names(new { isArchive = false, sortBy = NoSort }));
-        Assert.Equal(new[] { "Ana", "Ben", "Carlo" }, await Names(new { sortBy = NoSort }));
+        Assert.Equal(new[] { "Ben", "Ana", "Carlo" }, await Names(new { sortBy = NoSort }));
         Assert.Equal(new[] { "Ana", "Ben", "Carlo" }, await Names(new { sortBy = new { Field = "firstname", Sort = "asc" } }));
         Assert.Equal(new[] { "Carlo", "Ben", "Ana" }, await Names(new { sortBy = new { Field = "Firstname", Sort = "desc" } }));
     }
