@@ -4,10 +4,11 @@ namespace API_SOLMEVIA.Controllers
     {
         public List<MatingVm> buildMating(MatingParam searchFilter)
         {
+            var animals = _context.ABuffAnimals.ToList();
             var matingList = (from a in _context.Tbl_MatingModel.Where(a => a.IsArchive == searchFilter.isArchive).ToList()
-                              join sire in _context.ABuffAnimals.ToList() on a.SireId equals (int?)sire.Id into sireGroup
+                              join sire in animals on a.SireId equals (int?)sire.Id into sireGroup
                               from sire in sireGroup.DefaultIfEmpty()
-                              join dam in _context.ABuffAnimals.ToList() on a.DamId equals (int?)dam.Id into damGroup
+                              join dam in animals on a.DamId equals (int?)dam.Id into damGroup
                               from dam in damGroup.DefaultIfEmpty()
                               join matingType in _context.Tbl_MatingTypeModel.ToList() on a.MatingTypeId equals (int?)matingType.Id into matingTypeGroup
                               from matingType in matingTypeGroup.DefaultIfEmpty()
