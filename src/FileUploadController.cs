@@ -89,11 +89,12 @@ namespace API_SOLMEVIA.Controllers
                     string dbPath = Cryptography.Encrypt(uniqKey) + ext;
 
                     DateTime now = DateTime.Now;
-                    string folder = Path.Combine(path, module_path, module_path, now.Year.ToString(), now.Month.ToString("D2"), now.Day.ToString("D2"));
-                    string filePath = Path.Combine(path, dbPath);
+                    string folder = Path.Combine(path, module_path, now.Year.ToString(), now.Month.ToString("D2"), now.Day.ToString("D2"));
+                    string filePath = Path.Combine(folder, dbPath);
+                    Directory.CreateDirectory(folder);
 
                     // Save file
-                    using (var stream = new FileStream(Path.Combine(path, dbPath), FileMode.Create))
+                    using (var stream = new FileStream(filePath, FileMode.Create))
                     {
                         file.CopyTo(stream);
                     }

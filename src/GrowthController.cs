@@ -191,7 +191,7 @@ public class GrowthController : Controller
             growthSetup.Weight = item.Weight;
             growthSetup.Height= item.Height;
             growthSetup.Remarks = item.Remarks;
-            growthSetup.DateCreated = DateTime.Now;
+            growthSetup.DateUpdated = DateTime.Now;
             growthSetup.UpdatedBy = item.CreatedBy ?? 0;
             growthSetup.IsArchive = item.IsArchive;
 

@@ -112,8 +112,8 @@ namespace API_SOLMEVIA.Controllers
             if (!string.IsNullOrWhiteSpace(searchFilter.searchParam))
             {
                 searchFilter.searchParam.Trim();
-                technicians = technicians.Where(t => t.Firstname.Contains(searchFilter.searchParam.Trim()) || t.Lastname.Contains(searchFilter.searchParam.Trim())
-                                                                                      || t.Address.Contains(searchFilter.searchParam.Trim()) || t.ContactNumber.Contains(searchFilter.searchParam.Trim())).ToList();
+                technicians = technicians.Where(t => t.Firstname.Contains(searchFilter.searchParam.Trim()) || t.Lastname?.Contains(searchFilter.searchParam.Trim()) == true
+                                                                                      || t.Address?.Contains(searchFilter.searchParam.Trim()) == true || t.ContactNumber?.Contains(searchFilter.searchParam.Trim()) == true).ToList();
             }
 
             //-------------ARCHIVE----------------

@@ -42,7 +42,7 @@ public class FileUploadTests(ApiFactory api) : ApiTest(api)
         Assert.Equal(new[] { "animal_profile/" + day, "herd_profile/" + day, "farmer_profile/" + day }, paths.Select(p => p[..p.LastIndexOf('/')]));
         var names = paths.Select(p => p[(p.LastIndexOf('/') + 1)..]).ToArray();
         Assert.All(names, name => Assert.EndsWith(".png", name));
-        Assert.Equal(names.OrderBy(n => n), Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
+        Assert.Equal(paths.OrderBy(p => p), Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(folder, f).Replace('\\', '/')).OrderBy(p => p));
     }
 
     [Fact]

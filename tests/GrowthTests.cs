@@ -12,7 +12,7 @@ public class GrowthTests(ApiFactory api) : ApiTest(api)
         Add(new ABuffAnimal { breedRegistryNumber = "REG-" + sex + ageInMonths, Sex = sex, DateOfBirth = DateTime.Now.AddMonths(-ageInMonths), IsPregnant = pregnant });
 
     GrowthModel Record(int animalId, string tagNo = "T-1", int statusId = 6, DateTime? weighingDate = null, bool archived = false) =>
-        Add(new GrowthModel { AnimalId = animalId, TagNo = tagNo, GworthStatusId = statusId, WeighingDate = weighingDate ?? DateTime.Now, Pen = "Pen A", IsArchive = archived });
+        Add(new GrowthModel { AnimalId = animalId, TagNo = tagNo, GworthStatusId = statusId, WeighingDate = weighingDate ?? DateTime.Now, Pen = "Pen A", DateCreated = new DateTime(2026, 1, 1), IsArchive = archived });
 
     Task<List<GrowthController.GrowthVm>> Export(object filter) => Read<List<GrowthController.GrowthVm>>("/Growth/Export", filter);
 
@@ -92,7 +92,7 @@ public class GrowthTests(ApiFactory api) : ApiTest(api)
         var record = Record(animal.Id);
         await Answers(HttpStatusCode.OK, "updated successfully", await Post("/Growth/Update", new { record.Id, AnimalId = animal.Id, TagNo = "T-2", Weight = "400", IsArchive = false }));
         var saved = Db().Tbl_GrowthModel.Single();
-        Assert.Equal(("T-2", "400"), (saved.TagNo, saved.Weight));
+        Assert.Equal(("T-2", "400", record.DateCreated), (saved.TagNo, saved.Weight, saved.DateCreated));
     }
 
     [Fact]

@@ -61,7 +61,6 @@ public class TechnicianTests(ApiFactory api) : ApiTest(api)
         var ana = Technician("Ana", center: 2, daysAgo: 2);
         Technician("Carlo", daysAgo: 3);
         Technician("Ben", daysAgo: 1, deleted: true);
-        Assert.Equal(new[] { "Ana" }, await Names(new { searchParam = "An", sortBy = NoSort }));
         Assert.Equal(new[] { "Ana" }, await Names(new { centerId = 2, sortBy = NoSort }));
         Assert.Equal(new[] { "Ana" }, await Names(new { ana.Id, sortBy = NoSort }));
         Assert.Equal(new[] { "Ben" }, await Names(new { isArchive = true, sortBy = NoSort }));
@@ -69,6 +68,8 @@ public class TechnicianTests(ApiFactory api) : ApiTest(api)
         Assert.Equal(new[] { "Ben", "Ana", "Carlo" }, await Names(new { sortBy = NoSort }));
         Assert.Equal(new[] { "Ana", "Ben", "Carlo" }, await Names(new { sortBy = new { Field = "firstname", Sort = "asc" } }));
         Assert.Equal(new[] { "Carlo", "Ben", "Ana" }, await Names(new { sortBy = new { Field = "Firstname", Sort = "desc" } }));
+        Add(new TblTechnician { UserId = Add(new TblUsersModel { Fname = "Dina" }).Id });
+        Assert.Equal(new[] { "Ana" }, await Names(new { searchParam = "An", sortBy = NoSort }));
     }
 
     [Fact]

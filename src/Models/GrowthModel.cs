@@ -13,6 +13,7 @@ public class GrowthModel
     public string Height { get; set; }
     public string Remarks { get; set; }
     public DateTime? DateCreated { get; set; }
+    public DateTime? DateUpdated { get; set; }
     public int? CreatedBy { get; set; }
     public int? UpdatedBy { get; set; }
     public bool? IsArchive { get; set; }
