@@ -146,8 +146,8 @@ public class GrowthController : Controller
                     IsArchive = false
                 };
                 await _context.Tbl_GrowthModel.AddAsync(growthSetup);
-                await _context.SaveChangesAsync();
             }
+            await _context.SaveChangesAsync();
             return Ok();
         }
         catch (Exception exp)
@@ -228,8 +228,8 @@ public class GrowthController : Controller
                     return BadRequest(msg);
                 }
                 growthSetup.IsArchive = true;
-                await _context.SaveChangesAsync();
             }
+            await _context.SaveChangesAsync();
             msg = "Growth record has been archived successfully!";
             return Ok(msg);
         }
@@ -259,8 +259,8 @@ public class GrowthController : Controller
                     return BadRequest(msg);
                 }
                 growthSetup.IsArchive = false;
-                await _context.SaveChangesAsync();
             }
+            await _context.SaveChangesAsync();
             msg = "Growth record has been resotered successfully!";
             return Ok(msg);
         }
@@ -277,7 +277,11 @@ public class GrowthController : Controller
         {
             int StatusId = 0;
             var animalData = _context.ABuffAnimals.Where(a => a.Id == data.Id).FirstOrDefault();
-            var Sex = animalData.Sex.ToLower();
+            if (animalData == null)
+            {
+                return NotFound("Anima not found!");
+            }
+            var Sex = animalData.Sex?.ToLower();
             double totalMonths = 0;
             //get total number of months of age
             if (!string.IsNullOrEmpty(animalData.DateOfBirth.ToString()))

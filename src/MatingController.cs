@@ -108,9 +108,8 @@ namespace API_SOLMEVIA.Controllers
                 {
                     var damAnimal = _context.ABuffAnimals.Where(a => a.Id == item.DamId).FirstOrDefault();
                     // This only runs when a record for DamId already exists. If that dam has no
-                    // row in ABuffAnimals, damAnimal is null, and the exception is returned
-                    // through the catch as a BadRequest carrying the exception text.
-                    msg = $"Mating record for this dam register number {damAnimal.AnimalIdNumber} already exists on this date {DateTime.Parse(item.Date.ToString()).ToString("MM/dd/yyy")}";
+                    // row in ABuffAnimals, damAnimal is null and the register number is left blank.
+                    msg = $"Mating record for this dam register number {damAnimal?.AnimalIdNumber} already exists on this date {DateTime.Parse(item.Date.ToString()).ToString("MM/dd/yyy")}";
                     return BadRequest(msg);
                 }
                 //validate
@@ -200,12 +199,12 @@ namespace API_SOLMEVIA.Controllers
                         IsArchive = false,
                         ActualCalvingDate = item.ActualCalvingDate
                     };
-                    // SaveChangesAsync runs once per item, so each row is committed on its own. If
-                    // a later item fails, the earlier rows stay saved while the caller receives a
+                    // SaveChangesAsync runs once after the loop, so the rows are committed
+                    // together. If one item fails, none is saved and the caller receives a
                     // BadRequest.
                     await _context.Tbl_MatingModel.AddAsync(modelData);
-                    await _context.SaveChangesAsync();
                 }
+                await _context.SaveChangesAsync();
 
                 return Ok();
             }
@@ -288,8 +287,8 @@ namespace API_SOLMEVIA.Controllers
             try
             {
                 string msg = "";
-                // The records are saved one by one. If an Id is missing or already archived, the
-                // method returns at that point, and the records before it are already archived.
+                // The records are saved together after the loop. If an Id is missing or already
+                // archived, the method returns at that point, and none of them is archived.
                 foreach (var item in data)
                 {
                     var modelData = _context.Tbl_MatingModel.Where(a => a.Id == item.Id).FirstOrDefault();
@@ -305,9 +304,9 @@ namespace API_SOLMEVIA.Controllers
                         return BadRequest(msg);
                     }
                     modelData.IsArchive = true;
-                    await _context.SaveChangesAsync();
                     
                 }
+                await _context.SaveChangesAsync();
                 msg = "Matting has been archived successfully!";
                 return Ok(msg);
             }
@@ -324,8 +323,8 @@ namespace API_SOLMEVIA.Controllers
             try
             {
                 string msg = "";
-                // Restore keeps the same per-item save as Archive. Stopping on a missing or
-                // already-active Id leaves the earlier records restored.
+                // Restore keeps the same single save as Archive. Stopping on a missing or
+                // already-active Id leaves none of the records restored.
                 foreach (var item in data)
                 {
                     var modelData = _context.Tbl_MatingModel.Where(a => a.Id == item.Id).FirstOrDefault();
@@ -340,9 +339,9 @@ namespace API_SOLMEVIA.Controllers
                         return BadRequest(msg);
                     }
                     modelData.IsArchive = false;
-                    await _context.SaveChangesAsync();
 
                 }
+                await _context.SaveChangesAsync();
                 msg = "Matting has been restored successfully!";
                 return Ok(msg);
             }

@@ -264,11 +264,9 @@ namespace API_SOLMEVIA.Controllers
                     _context.TblTechnicians.Add(technician[x]);
                     await _context.SaveChangesAsync();
 
-                    var tech = _context.TblTechnicians.OrderByDescending(a => a.Id).ToList();
-
                     stats.Add(new StatusMessageModel
                     {
-                        Id = tech[0].Id.ToString(),
+                        Id = technician[x].Id.ToString(),
                         Status = "1",
                         Message = technician[x].UserId + " technician has been saved successfully."
                     });
