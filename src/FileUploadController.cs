@@ -46,34 +46,34 @@ namespace API_SOLMEVIA.Controllers
                 }
 
                 int isFound = 0;
-                string uniqKey = id.ToString();
+                string uniqKey = id;
                 string module_path = "";
                 switch (module)
                 {
                     case "animal":
-                        ABuffAnimal dets = _context.ABuffAnimals.Where(a => a.AnimalIdNumber == id).FirstOrDefault();
-                        if (dets != null)
+                        ABuffAnimal animal = _context.ABuffAnimals.Where(a => a.AnimalIdNumber == id).FirstOrDefault();
+                        if (animal != null)
                         {
                             isFound = 1;
-                            uniqKey = dets.AnimalIdNumber;
+                            uniqKey = animal.AnimalIdNumber;
                             module_path = "animal_profile";
                         }
                         break;
                     case "herd":
-                        HBuffHerd dea = _context.HBuffHerds.Where(a => a.HerdCode == id).FirstOrDefault();
-                        if (dea != null)
+                        HBuffHerd herd = _context.HBuffHerds.Where(a => a.HerdCode == id).FirstOrDefault();
+                        if (herd != null)
                         {
                             isFound = 1;
-                            uniqKey = dea.HerdCode;
+                            uniqKey = herd.HerdCode;
                             module_path = "herd_profile";
                         }
                         break;
                     case "farmer":
-                        TblFarmers dea1 = _context.Tbl_Farmers.Where(a => a.User_Id.ToString() == id).FirstOrDefault();
-                        if (dea1 != null)
+                        TblFarmers farmer = _context.Tbl_Farmers.Where(a => a.User_Id.ToString() == id).FirstOrDefault();
+                        if (farmer != null)
                         {
                             isFound = 1;
-                            uniqKey = dea1.Id.ToString();
+                            uniqKey = farmer.Id.ToString();
                             module_path = "farmer_profile";
                         }
                         break;
@@ -86,11 +86,11 @@ namespace API_SOLMEVIA.Controllers
                     var path = db.UploadPathURL;
                     var fileName = file.FileName;
                     string ext = Path.GetExtension(fileName);
-                    string dbPath = Cryptography.Encrypt(uniqKey) + ext;
+                    string photoFileName = Cryptography.Encrypt(uniqKey) + ext;
 
                     DateTime now = DateTime.Now;
                     string folder = Path.Combine(path, module_path, now.Year.ToString(), now.Month.ToString("D2"), now.Day.ToString("D2"));
-                    string filePath = Path.Combine(folder, dbPath);
+                    string filePath = Path.Combine(folder, photoFileName);
                     Directory.CreateDirectory(folder);
 
                     // Save file
@@ -99,28 +99,27 @@ namespace API_SOLMEVIA.Controllers
                         file.CopyTo(stream);
                     }
 
-                    string path_path = "";
+                    string photoPath = "";
                     if (file != null)
                     {
-                        path_path = module_path + "/" + now.Year.ToString() + "/" + now.Month.ToString("D2") + "/" + now.Day.ToString("D2") + "/" + dbPath;
+                        photoPath = module_path + "/" + now.Year.ToString() + "/" + now.Month.ToString("D2") + "/" + now.Day.ToString("D2") + "/" + photoFileName;
                     }
 
                     switch (module)
                     {
                         case "animal":
-                            ABuffAnimal detss = _context.ABuffAnimals.Where(a => a.AnimalIdNumber == id).FirstOrDefault();
-                            detss.Photo = path_path;
+                            ABuffAnimal animal = _context.ABuffAnimals.Where(a => a.AnimalIdNumber == id).FirstOrDefault();
+                            animal.Photo = photoPath;
                             _context.SaveChanges();
                             break;
                         case "herd":
-                            HBuffHerd deas = _context.HBuffHerds.Where(a => a.HerdCode == id).FirstOrDefault();
-                            deas.Photo = path_path;
+                            HBuffHerd herd = _context.HBuffHerds.Where(a => a.HerdCode == id).FirstOrDefault();
+                            herd.Photo = photoPath;
                             _context.SaveChanges();
                             break;
                         case "farmer":
-                            TblFarmers deas1 = _context.Tbl_Farmers.Where(a => a.User_Id.ToString() == id).FirstOrDefault();
-                            TblUsersModel usrs = _context.TblUsersModels.Where(a => a.Id.ToString() == id).FirstOrDefault();
-                            usrs.FilePath = path_path;
+                            TblUsersModel user = _context.TblUsersModels.Where(a => a.Id.ToString() == id).FirstOrDefault();
+                            user.FilePath = photoPath;
                             _context.SaveChanges();
                             break;
                         default:
