@@ -70,20 +70,19 @@ namespace API_SOLMEVIA.Controllers
                 // The response is a one-element list that wraps the page model, not the bare
                 // model.
                 var PaginationL = new List<MatingVmPagedModelVM>();
-                var x = new MatingVmPagedModelVM();
-                x.CurrentPage = Convert.ToString(page);
+                var pageModel = new MatingVmPagedModelVM();
+                pageModel.CurrentPage = Convert.ToString(page);
                 int PrevPage = page - 1;
-                var xxx = totalPages;
                 // NextPage is "0" when the page came back short or this is the last page, so 0
                 // means no further page. With 25 records and size 10, page 2 gives "3" and page 3
                 // gives "0".
-                x.NextPage = pagedlistBuff.Count >= pageSize ? (page >= xxx ? 0 : page + 1).ToString() : Convert.ToString("0");
-                x.PrevPage = page == 1 ? Convert.ToString("0") : Convert.ToString(PrevPage);
-                x.TotalPage = totalPages.ToString();
-                x.PageSize = pageSize.ToString();
-                x.TotalRecord = totalRecords.ToString();
-                x.items = pagedlistBuff;
-                PaginationL.Add(x);
+                pageModel.NextPage = pagedlistBuff.Count >= pageSize ? (page >= totalPages ? 0 : page + 1).ToString() : "0";
+                pageModel.PrevPage = page == 1 ? "0" : Convert.ToString(PrevPage);
+                pageModel.TotalPage = totalPages.ToString();
+                pageModel.PageSize = pageSize.ToString();
+                pageModel.TotalRecord = totalRecords.ToString();
+                pageModel.items = pagedlistBuff;
+                PaginationL.Add(pageModel);
                 #endregion
                 return Ok(PaginationL);
             }
