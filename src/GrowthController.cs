@@ -409,8 +409,7 @@ public class GrowthController : Controller
 
     public List<GrowthVm> buildGrowthRecord(GrowthRecordParam searchFilter)
     {
-        var growthRecordList = new List<GrowthVm>();
-        growthRecordList = (from a in _context.Tbl_GrowthModel.AsNoTracking()
+        var growthRecordList = (from a in _context.Tbl_GrowthModel.AsNoTracking()
                             join b in _context.ABuffAnimals.AsNoTracking() on a.AnimalId equals b.Id
                             join c in _context.Tbl_GworthStatusModel.AsNoTracking() on a.GworthStatusId equals c.Id
                             where a.IsArchive == searchFilter.isArchive
@@ -465,7 +464,7 @@ public class GrowthController : Controller
         }
 
         //Global Filter search
-        if (!(string.IsNullOrEmpty(searchFilter.search) && string.IsNullOrEmpty(searchFilter.search)))
+        if (!string.IsNullOrEmpty(searchFilter.search))
         {
             growthRecordList = growthRecordList.Where(a => (a.RegisterNo == null ? false : a.RegisterNo.ToLower().Contains(searchFilter.search.ToLower()))
             || (a.TagNo == null ? false : a.TagNo.ToLower().Contains(searchFilter.search.ToLower()))
