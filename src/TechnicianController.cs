@@ -111,7 +111,6 @@ namespace API_SOLMEVIA.Controllers
             //--------------SEARCHING---------------
             if (!string.IsNullOrWhiteSpace(searchFilter.searchParam))
             {
-                searchFilter.searchParam.Trim();
                 technicians = technicians.Where(t => t.Firstname.Contains(searchFilter.searchParam.Trim()) || t.Lastname?.Contains(searchFilter.searchParam.Trim()) == true
                                                                                       || t.Address?.Contains(searchFilter.searchParam.Trim()) == true || t.ContactNumber?.Contains(searchFilter.searchParam.Trim()) == true).ToList();
             }
@@ -199,17 +198,13 @@ namespace API_SOLMEVIA.Controllers
         {
 
             var techItems = GetTechnicians(searchFilter);
-            techItems = techItems.ToList();
 
             var ps = searchFilter.pageSize == 0 ? 10 : searchFilter.pageSize;
             var p = searchFilter.page == 0 ? 1 : searchFilter.page;
 
-            dynamic items = null;
-
             var totalRecords = techItems.Count();
-            var totalPage = (int)Math.Ceiling((double)totalRecords / (double)ps);
 
-            items = techItems.AsEnumerable().Skip((p - 1) * ps).Take(ps).ToList();
+            var items = techItems.AsEnumerable().Skip((p - 1) * ps).Take(ps).ToList();
 
             var result = new List<TechniciansPagedModelVM>();
 
@@ -291,8 +286,6 @@ namespace API_SOLMEVIA.Controllers
                 return Problem("No Data!");
             }
 
-            var paramstats = "";
-
             var stats = new List<StatusMessageModel>();
 
             //------------------ARCHIVING------------------------
@@ -308,7 +301,7 @@ namespace API_SOLMEVIA.Controllers
 
                     var getuserid = _context.TblTechnicians?.Where(a => a.Id == data[x].id)
                         .Select(a => a.UserId)
-                        .FirstOrDefault(); ;
+                        .FirstOrDefault();
 
 
 
@@ -342,8 +335,6 @@ namespace API_SOLMEVIA.Controllers
         public async Task<IActionResult> Restoring(List<RestorationModel> data)
         {
 
-
-            var paramstats = "";
 
             if (data.Count == 0)
             {
